@@ -1,0 +1,5 @@
+namespace PalOverlay.Core;
+
+public class CoreBootstrap
+{
+}
