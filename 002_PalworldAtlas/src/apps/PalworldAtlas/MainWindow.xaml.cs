@@ -65,9 +65,8 @@ public partial class MainWindow : Window
     private static FrameworkElement CreateDot(Brush fill, double size, string title)
         => new System.Windows.Shapes.Ellipse { Width = size, Height = size, Fill = fill, Stroke = Brushes.Black, StrokeThickness = 1, ToolTip = title };
 
-    private void ShowMap()
+    private void Redraw()
     {
-        MapImage.Source = LoadMapBitmap(CurrentMap);
         RenderMap();
         _overlay?.SetMap(CurrentMap, CurrentMarkers, CurrentLocations);
     }
@@ -86,7 +85,11 @@ public partial class MainWindow : Window
         MarkerCanvas.Children.Add(dot);
     }
 
-    private void MapPicker_SelectionChanged(object sender, SelectionChangedEventArgs e) => ShowMap();
+    private void MapPicker_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        MapImage.Source = LoadMapBitmap(CurrentMap);
+        Redraw();
+    }
 
     private void MapSurface_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
@@ -94,7 +97,7 @@ public partial class MainWindow : Window
         _markers.Add(MapMarker.Create(CurrentMap, (MarkerCategory)CategoryPicker.SelectedItem,
             point.X / MapSurface.ActualWidth, point.Y / MapSurface.ActualHeight));
         _repository.Save(_markers);
-        ShowMap();
+        Redraw();
     }
 
     private void OverlayButton_Click(object sender, RoutedEventArgs e)
