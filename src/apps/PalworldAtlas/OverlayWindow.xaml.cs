@@ -12,9 +12,9 @@ namespace PalOverlay.App;
 
 public partial class OverlayWindow : Window
 {
-    private const int GwlExstyle = -20;
+    private const int GwlExStyle = -20;
     private const long WsExTransparent = 0x00000020;
-    private const long WsExNoactivate = 0x08000000;
+    private const long WsExNoActivate = 0x08000000;
 
     private bool _interactive;
     private List<MapMarker> _markers = [];
@@ -74,11 +74,11 @@ public partial class OverlayWindow : Window
     private void ApplyInteractionMode()
     {
         if (_handle == IntPtr.Zero) return;
-        var extendedStyle = GetWindowLongPtr(_handle, GwlExstyle).ToInt64();
+        var extendedStyle = GetWindowLongPtr(_handle, GwlExStyle).ToInt64();
         extendedStyle = _interactive
-            ? extendedStyle & ~(WsExTransparent | WsExNoactivate)
-            : extendedStyle | WsExTransparent | WsExNoactivate;
-        SetWindowLongPtr(_handle, GwlExstyle, new IntPtr(extendedStyle));
+            ? extendedStyle & ~(WsExTransparent | WsExNoActivate)
+            : extendedStyle | WsExTransparent | WsExNoActivate;
+        SetWindowLongPtr(_handle, GwlExStyle, new IntPtr(extendedStyle));
         InteractionStatus.Text = _interactive
             ? "Editable · drag the top bar or resize the corner"
             : "Click-through · game input passes underneath";
